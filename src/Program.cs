@@ -1,0 +1,10 @@
+namespace ET
+{
+	public static class Program
+	{
+		public static void Main(string[] args)
+		{
+			Entry.Start(args);
+		}
+	}
+}
