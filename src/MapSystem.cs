@@ -143,8 +143,7 @@ namespace ET.Server
                 String enterSceneData = player.ToJSON4EnterScene(self);
                 Log.Debug($"{player.GetName()}, enterSceneData:{enterSceneData}");
 
-                // The enter request uses self.Id while the leave request uses self.InstanceId as
-                // the instance key.
+                // The zone was created under self.Id, so the enter and leave requests both use it.
                 self.GetZoneManager().playerEnterRequest(player.GetId().ToString().Trim(), self.Id.ToString().Trim(), enterSceneData);
             }
             catch (Exception e)
@@ -159,7 +158,7 @@ namespace ET.Server
         {
             try
             {
-                self.GetZoneManager().playerLeaveRequest(player.GetId().ToString().Trim(), self.InstanceId.ToString().Trim(), keepObject);
+                self.GetZoneManager().playerLeaveRequest(player.GetId().ToString().Trim(), self.Id.ToString().Trim(), keepObject);
             }
             catch (Exception e)
             {

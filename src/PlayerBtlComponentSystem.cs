@@ -86,9 +86,8 @@ namespace ET.Server
             // 5. A missing MoveSpeed yields 0.
             float realSpeed = self.CharacterProp._InitSpeed * (moveSpeed / self.Tenthousand); //实际速度 = 职业基础速度 * (属性值 / 10000)
 
-            // Add throws if the key is already there; the "MoveSpeed" key added by the loop above
-            // makes this throw whenever MoveSpeed is positive.
-            buffValues.Add("MoveSpeed", realSpeed);
+            // The real speed replaces the "MoveSpeed" value that the loop above may have added.
+            buffValues["MoveSpeed"] = realSpeed;
 
             return buffValues;
         }
