@@ -453,11 +453,11 @@ namespace ET.Server
                     return;
                 }
                 Session session = owner.AddChild<Session>();
-                session.Start(socket, inner, dispatch);
                 if (!inner)
                 {
                     session.AddComponent<SessionAcceptTimeoutComponent>();
                 }
+                session.Start(socket, inner, dispatch);
             }
         }
 
