@@ -31,6 +31,7 @@ namespace ET.Server
             if (string.IsNullOrEmpty(request.RoomId))
             {
                 Log.Debug("直播间id为空");
+                session.RemoveComponent<SessionLockComponent>();
                 response.Error = 200024;
                 reply();
                 return;

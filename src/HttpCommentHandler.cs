@@ -37,14 +37,11 @@ namespace ET.Server
                 // 给指定的服发消息
                 foreach (var item in games.Where(config => config != null && config.Id == serverId))
                 {
-                    for (int i = 1; i <= 4; i++)
-                    {
-                        long instanceId = item.InstanceId;
-                        R2G_AddUnitsToMap request = new R2G_AddUnitsToMap();
-                        request.OpenId = (i * 100).ToString(); // 每个请求的OpenID应该是不同的
-                        request.RoomId = roomId;
-                        MessageHelper.SendActor(instanceId, request);
-                    }
+                    long instanceId = item.InstanceId;
+                    R2G_AddUnitsToMap request = new R2G_AddUnitsToMap();
+                    request.OpenId = openid;
+                    request.RoomId = roomId;
+                    MessageHelper.SendActor(instanceId, request);
                     break;
                 }
             }

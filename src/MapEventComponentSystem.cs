@@ -75,7 +75,7 @@ namespace ET.Server
 		public static void OnGameOver(this MapEventComponent self, Map map)
 		{
 			map.IsGameOver = true;
-			if (map?.Players == null || map.Players.Count <= 0) { return; }
+			if (map?.Players == null) { return; }
 			
 			foreach (var player in map.Players.Values.Where(player => player != null))
 			{
@@ -83,9 +83,9 @@ namespace ET.Server
 				MapSystem.PlayerLeaveRequest(map, player, false);
 				
 				MapSystem.RemovePlayer(map, player, false);
-				MapSystem.GetZoneManager(map).destroyZoneRequest(map.Id.ToString());
 				player.Map = null;
 			}
+			MapSystem.GetZoneManager(map).destroyZoneRequest(map.Id.ToString());
 		}
 
         public static void OnPickItem(this MapEventComponent self, JObject msg)

@@ -155,7 +155,7 @@ namespace ET.Server
             // 玩家已经准备过了
             if (self.GetComponent<PlayerTempDataComponent>().MapData.ready)
             {
-                Log.Warning("$OnEndEnterScene跳过 : playerId=" + self.GetId() + ", 玩家场景:" + self.Map.MapId + ", 进入场景：" + (self.Map?.MapId ?? -1));
+                Log.Warning("$OnEndEnterScene跳过 : playerId=" + self.GetId() + ", 玩家场景:" + (self.Map?.MapId ?? -1) + ", 进入场景：" + (self.Map?.MapId ?? -1));
                 return;
             }
 
@@ -206,7 +206,7 @@ namespace ET.Server
                 self.GetId().ToString(),
                 self.BasicProp.TemplateId,
                 false,
-                (Dictionary<string, object>)self.GetComponent<PlayerTempDataComponent>().ToJson4BattleServerTempData,
+                self.GetComponent<PlayerTempDataComponent>().GetBattleServerTempData(),
                 new MyTuple<int, int, int>(0, 0, 1),
                 0, //0为非PK地图 1为在 PK 地图有PK 开关 默认开启 2为在 PK 地图有PK 开关 默认关闭 
                 new MyTuple<int>(3) // 选择的脚本行为

@@ -114,7 +114,7 @@ namespace ET.Server
         /// </summary>
         /// <param name="self"></param>
         /// <returns></returns>
-        private static Dictionary<string, object> GetBattleServerTempData(this PlayerTempDataComponent self)
+        public static Dictionary<string, object> GetBattleServerTempData(this PlayerTempDataComponent self)
         {
             var dict = new Dictionary<string, object>();
             dict.Add("x", self.MapData.x);

@@ -67,17 +67,20 @@ namespace Tests
         public async Task EnterMap()
         {
             Client c = await H.Join();
+            WNPlayer player = await H.PlayerOf(c.PlayerId);
+            await H.Do(() => player.GetComponent<PlayerTempDataComponent>().SyncNowData(10098, c.MapId, new GetPlayerData { x = 7, y = 8, hp = 5 }));
             G2C_EnterMap reply = await H.Call<G2C_EnterMap>(c.Session, new C2G_EnterMap { InstanceId = c.MapId });
             Assert.Equal(0, reply.Error);
             Assert.Equal(c.MapId, reply.MapInstanceId);
-            (string zone, float speed, float expected) = await H.OnMain(() =>
+            (string zone, float speed, float expected, (float, float, int) at) = await H.OnMain(() =>
             {
                 BattleServer.EnteredPlayer entered = H.Battle.Players[c.PlayerId.ToString()];
                 CharacterConfig config = CharacterConfigCategory.Instance.Get(1);
-                return (entered.InstanceId, (float)entered.Data["Item1"]["MoveSpeed"], config._InitSpeed * config.BaseMoveSpeed / 10000f);
+                return (entered.InstanceId, (float)entered.Data["Item1"]["MoveSpeed"], config._InitSpeed * config.BaseMoveSpeed / 10000f, (entered.X, entered.Y, entered.Hp));
             });
             Assert.Equal(c.MapId.ToString(), zone);
             Assert.Equal(expected, speed);
+            Assert.Equal((7f, 8f, 5), at);
         }
 
         [Fact]
@@ -157,10 +160,11 @@ namespace Tests
         {
             Map map = await H.RoomMap();
             int before = (await H.Zone(map.Id)).Units.Count;
-            Assert.Equal(0, (int)(await H.Post("{\"openId\":\"x\",\"roomId\":10098,\"serverId\":3}"))["Error"]);
-            await H.Until(() => H.Battle.Zones[map.Id.ToString()].Units.Count == before + 4);
-            int[] templates = await H.OnMain(() => new[] { "100", "200", "300", "400" }.Select(map.GetUnitTemplateId).ToArray());
-            Assert.All(templates, t => Assert.Contains(t, new[] { 101, 111, 121, 131 }));
+            string openId = Guid.NewGuid().ToString();
+            Assert.Equal(0, (int)(await H.Post($"{{\"openId\":\"{openId}\",\"roomId\":10098,\"serverId\":3}}"))["Error"]);
+            await H.Until(() => map.GetUnitTemplateId(openId) != 0);
+            Assert.Contains(await H.OnMain(() => map.GetUnitTemplateId(openId)), new[] { 101, 111, 121, 131 });
+            Assert.Equal(before + 1, (await H.Zone(map.Id)).Units.Count);
         }
 
         [Fact]
@@ -192,6 +196,9 @@ namespace Tests
         public async Task BattleEvents()
         {
             Client c = await H.Join();
+            Client d = await H.Join();
+            WNPlayer other = await H.PlayerOf(d.PlayerId);
+            await H.Do(() => MapHelper.EnterAreaByInstanceId(other, c.MapId, 0, 0, false));
             Map map = await H.MapOf(c.MapId);
             string area = $"{{\"instanceId\":{c.MapId},\"eventName\":";
             H.Battle.RaiseEvent("area", area + "\"unitDead\",\"unitType\":0,\"unitTemplateId\":1001}");
@@ -201,7 +208,9 @@ namespace Tests
             H.Battle.RaiseEvent("area", area + "\"gameOver\"}");
             await H.Until(() => map.IsGameOver && map.Players.Count == 0 && !H.Battle.Zones.ContainsKey(c.MapId.ToString()));
             WNPlayer player = await H.PlayerOf(c.PlayerId);
-            Assert.Null(await H.OnMain(() => player.Map));
+            Assert.Null(await H.OnMain(() => player.Map ?? other.Map));
+            H.Battle.RaiseEvent("area", $"{{\"instanceId\":{d.MapId},\"eventName\":\"gameOver\"}}");
+            await H.Until(() => !H.Battle.Zones.ContainsKey(d.MapId.ToString()));
         }
 
         [Fact]

@@ -23,6 +23,7 @@ namespace Tests
         {
             Session realm = await H.Connect(10002);
             Assert.Equal(200024, (await H.Call<R2C_Login>(realm, new C2R_Login { RoomId = "" })).Error);
+            Assert.Equal(0, (await H.Call<R2C_Login>(realm, new C2R_Login { RoomId = "10098" })).Error);
             Assert.Equal(200006, (await H.Call<R2C_Login>(realm, new C2R_Login { RoomId = "10098" })).Error);
         }
 

@@ -27,9 +27,12 @@ namespace ET
         // 场景移除
         public static void Remove(this GameMapComponent self, long instanceId)
         {
-            // Only allMaps is updated; the rooms entry stays, and GetMapByRoomId then returns null
-            // for that room through Get.
             self.allMaps.Remove(instanceId);
+            // The map's room entries go with it, so a later map can take the room again.
+            foreach (long roomId in self.rooms.Where(room => room.Value == instanceId).Select(room => room.Key).ToList())
+            {
+                self.rooms.Remove(roomId);
+            }
         }
 
         // 获取所有场景
