@@ -39,8 +39,6 @@ namespace ET.Server
             self.MapData.direction = 1.5707964f;
             self.MapData.hp = 999999;
             self.MapData.mp = 999999;
-
-            self.ToJson4BattleServerTempData = self.GetBattleServerTempData();
         }
         
         /// <summary>

@@ -39,7 +39,6 @@ namespace ET.Server
     {
         public WNPlayer Player;
         public PlayerMapInfo MapData;
-        public Dictionary<string, object> ToJson4BattleServerTempData;
     }
 
     public class PlayerSkillComponent : Entity
