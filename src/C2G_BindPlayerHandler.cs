@@ -37,7 +37,7 @@ namespace ET.Server
             else
             {
                 PlayerInfo playerInfo = session.GetComponent<SessionPlayerComponent>().PlayerInfo;
-                player = await PlayerFactory.CreatPlayer(session, playerInfo);
+                player = await PlayerFactory.CreatePlayer(session, playerInfo);
 
             }
             // The requested id is bound when it is positive, otherwise the player's own id.

@@ -17,9 +17,9 @@ namespace ET.Server
         public static long Get(this GameTokenInfoComponent self, string token)
         {
             // Returns 0 for an unknown or expired token.
-            long roomId = 0;
-            self.tokenInfo.TryGetValue(token, out roomId);
-            return roomId;
+            long userId = 0;
+            self.tokenInfo.TryGetValue(token, out userId);
+            return userId;
         }
 
         public static void Remove(this GameTokenInfoComponent self, string token)

@@ -94,10 +94,10 @@ namespace ET.Server
             Map map = player.DomainScene().GetComponent<GameMapComponent>().Get(instanceId);
             if (map != null)
             {
-                Map orignMap = player.Map;
-                if (orignMap != null)
+                Map originMap = player.Map;
+                if (originMap != null)
                 {
-                    MapSystem.RemovePlayer(orignMap, player, false);
+                    MapSystem.RemovePlayer(originMap, player, false);
                 }
                 PlayerEnterAreaServerInner(player, map);
             }
@@ -176,7 +176,7 @@ namespace ET.Server
                 // not contain them but the local map data does.
                 prop.Add("instanceId", instanceId);
                 prop.Add("areaId", areaId);
-                return CreaLocalMap(player, config, prop, instanceId, areaId, $"bs-{ConstGame.GameServerId}");
+                return CreateLocalMap(player, config, prop, instanceId, areaId, $"bs-{ConstGame.GameServerId}");
             }
             else
             {
@@ -189,7 +189,7 @@ namespace ET.Server
         /// The Map becomes a child with instanceId as its Id. bsServerId has the form "bs-" plus
         /// ConstGame.GameServerId.
         /// </summary>
-        public static Map CreaLocalMap(WNPlayer player, MapConfig prop, JObject data, long instanceId, int mapId, string bsServerId)
+        public static Map CreateLocalMap(WNPlayer player, MapConfig prop, JObject data, long instanceId, int mapId, string bsServerId)
         {
             Scene scene = player.DomainScene();
             Map area = scene.GetComponent<GameMapComponent>().AddChildWithId<Map, JObject>(instanceId, data);

@@ -3,7 +3,7 @@ namespace ET.Server
     [FriendOf(typeof (PlayerDataComponent))]
     public static class PlayerDataComponentSystem
     {
-        public class PlayerDataComponentaAwakeSystem : AwakeSystem<PlayerDataComponent, PlayerInfo, WNPlayer>
+        public class PlayerDataComponentAwakeSystem : AwakeSystem<PlayerDataComponent, PlayerInfo, WNPlayer>
         {
             protected override void Awake(PlayerDataComponent self, PlayerInfo info, WNPlayer player)
             {

@@ -12,7 +12,7 @@ namespace ET.Server
         /// Each component is added and then initialised before the next one. The method completes
         /// synchronously because it only awaits a completed task.
         /// </summary>
-        public static async ETTask<WNPlayer> CreatPlayer(Session session, PlayerInfo playerInfo)
+        public static async ETTask<WNPlayer> CreatePlayer(Session session, PlayerInfo playerInfo)
         {
             WNPlayer player = session.DomainScene().GetComponent<GamePlayerComponent>().AddChild<WNPlayer, Session, PlayerInfo>(session, playerInfo);
             // The session's InstanceId, not its Id, is stored as the actor id.

@@ -165,7 +165,7 @@ namespace ET.Server
             self.GetXmdsManager().autoBattle(self.Map.Id.ToString().Trim(),self.GetId().ToString().Trim(), true);
         }
         
-        private static Dictionary<string, object> GetBattlerServerBasic(this WNPlayer self)
+        private static Dictionary<string, object> GetBattleServerBasic(this WNPlayer self)
         {
             Dictionary<string, object> dict = new Dictionary<string, object>();
             dict.Add("name", self.GetName());
@@ -201,7 +201,7 @@ namespace ET.Server
                 new EmptyJsonObject(),
                 false,
                 new EmptyJsonObject(),
-                self.GetBattlerServerBasic(),
+                self.GetBattleServerBasic(),
                 "bs-" + ConstGame.GameServerId,
                 self.GetId().ToString(),
                 self.BasicProp.TemplateId,

@@ -35,13 +35,13 @@ namespace ET
             return self.idPlayers.Values.ToArray();
         }
 
-        public class PlayerComponentAwakeSystem : AwakeSystem<GamePlayerComponent>
+        public class GamePlayerComponentAwakeSystem : AwakeSystem<GamePlayerComponent>
         {
             protected override void Awake(GamePlayerComponent self)
             {
             }
         }
-        public class PlayerComponentDestroySystem : DestroySystem<GamePlayerComponent>
+        public class GamePlayerComponentDestroySystem : DestroySystem<GamePlayerComponent>
         {
             protected override void Destroy(GamePlayerComponent self)
             {
