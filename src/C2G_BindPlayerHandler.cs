@@ -36,8 +36,7 @@ namespace ET.Server
             }
             else
             {
-                PlayerInfo playerInfo = session.GetComponent<SessionPlayerComponent>().PlayerInfo;
-                player = await PlayerFactory.CreatePlayer(session, playerInfo);
+                player = await PlayerFactory.CreatePlayer(session, info);
 
             }
             // The requested id is bound when it is positive, otherwise the player's own id.

@@ -17,8 +17,7 @@ namespace ET.Server
         public static long Get(this GameTokenInfoComponent self, string token)
         {
             // Returns 0 for an unknown or expired token.
-            long userId = 0;
-            self.tokenInfo.TryGetValue(token, out userId);
+            self.tokenInfo.TryGetValue(token, out long userId);
             return userId;
         }
 

@@ -73,10 +73,9 @@ namespace ET.Server
             // Born data, born type and enter state are set before PlayerEnterAreaServer adds the
             // player to the new map.
             player.GetComponent<PlayerTempDataComponent>().SyncBornData(areaData.targetX, areaData.targetY, areaData.areaId);
-            player.BornType = (int) PlayerBornType.CHANGE_AREA;
+            player.BornType = PlayerBornType.CHANGE_AREA;
             player.EnterState = (int) PlayerEnterType.MULTI_ENTER;
-            curArea = PlayerEnterAreaServer(player, areaData.instanceId);
-            return curArea;
+            return PlayerEnterAreaServer(player, areaData.instanceId);
         }
         
         public static void PlayerEnterAreaServerInner(WNPlayer player, Map map)

@@ -19,7 +19,7 @@ namespace ET.Server
             player.GameSessionActorId = session.InstanceId;
             player.Session = session;
             player.BasicProp = CharacterConfigCategory.Instance.Get(playerInfo.Pro);
-            player.BornType = (int) PlayerBornType.CREATE_ROLE;
+            player.BornType = PlayerBornType.CREATE_ROLE;
             player.EnterState = (int) PlayerEnterType.FIRST_ENTER;
             player.AddComponent<PlayerDataComponent, PlayerInfo, WNPlayer>(playerInfo, player);
             PlayerTempDataComponent tempDataComponent = player.AddComponent<PlayerTempDataComponent, WNPlayer>(player);

@@ -212,8 +212,7 @@ namespace ET.Server
                 new MyTuple<int>(3) // 选择的脚本行为
             );
             var options = new System.Text.Json.JsonSerializerOptions() { IncludeFields = true };
-            var jsonDatas = System.Text.Json.JsonSerializer.Serialize(jsonData, options);
-            return jsonDatas;
+            return System.Text.Json.JsonSerializer.Serialize(jsonData, options);
         }
     }
 }

@@ -22,8 +22,7 @@ namespace ET.Server
         /// </summary>
         public static List<StartSceneConfig> GetAllGame(int zone)
         {
-            List<StartSceneConfig> zoneGates = StartSceneConfigCategory.Instance.Games[zone];
-            return zoneGates;
+            return StartSceneConfigCategory.Instance.Games[zone];
         }
     }
 }
